@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Desktop = Microsoft.SmallBasic.Library.Desktop;
-using GraphicsWindow = Microsoft.SmallBasic.Library.GraphicsWindow;
 using Primitive = Microsoft.SmallBasic.Library.Primitive;
 using Program = Microsoft.SmallBasic.Library.Program;
 
@@ -159,19 +158,13 @@ public class GameTests : IDisposable
     public void TheGoldBoxComesIsJudgedAndGoes()
     {
         _SmallBasicProgram.initialise();
-        Set("warningtimer", 29);
-        _SmallBasicProgram.timers();
-        _SmallBasicProgram.goldbox();
+        GoldBoxAt(30);
         Set("playerx", Get("warningx") + 10);
         Set("playery", Get("warningy") + 10);
-        Set("warningtimer", 99);
-        _SmallBasicProgram.timers();
-        _SmallBasicProgram.goldbox();
+        GoldBoxAt(100);
         Assert.Equal("3", Get("lives").ToString());
         Assert.Contains(Sound("ding.mp3"), output.ToString());
-        Set("warningtimer", 149);
-        _SmallBasicProgram.timers();
-        _SmallBasicProgram.goldbox();
+        GoldBoxAt(150);
         Assert.Equal("0", Get("warningtimer").ToString());
     }
 
@@ -179,13 +172,9 @@ public class GameTests : IDisposable
     public void AMissedGoldBoxCostsALifeAndPlaysAHitSound()
     {
         _SmallBasicProgram.initialise();
-        Set("warningtimer", 29);
-        _SmallBasicProgram.timers();
-        _SmallBasicProgram.goldbox();
+        GoldBoxAt(30);
         Set("playerx", Get("warningx") - 300);
-        Set("warningtimer", 99);
-        _SmallBasicProgram.timers();
-        _SmallBasicProgram.goldbox();
+        GoldBoxAt(100);
         Assert.Equal("2", Get("lives").ToString());
         Assert.Matches(Regex.Escape(Sound("hit")) + "[1-4]\\.mp3", output.ToString());
     }
@@ -314,6 +303,14 @@ public class GameTests : IDisposable
         Set("score", 120);
         _SmallBasicProgram.deathscreen();
         Assert.Equal("500", System.IO.File.ReadAllLines(file)[0]);
+    }
+
+    /// <summary>Runs the gold box on the frame where its count reaches the given one.</summary>
+    private static void GoldBoxAt(int count)
+    {
+        Set("warningtimer", count - 1);
+        _SmallBasicProgram.timers();
+        _SmallBasicProgram.goldbox();
     }
 
     private static FieldInfo Field(string name) => typeof(_SmallBasicProgram).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
