@@ -90,6 +90,7 @@ public class GameTests : IDisposable
         var window = StartGame();
         Run("xdotool", $"mousemove --window {window} {(int)(ButtonLeft + ButtonWidth / 2)} {(int)(DesktopHeight / 1.7 + DesktopHeight / 16)} mousedown 1 sleep 0.2 mouseup 1");
         Assert.True(game.WaitForExit(5000));
+        Assert.Contains("/sounds/emptySound.mp3", game.StandardOutput.ReadToEnd());
     }
 
     [Fact]
