@@ -183,10 +183,7 @@ public class GameTests : IDisposable
     [Fact]
     public void TheRedZoneCostsALifeAfter100FramesInsideAndMoves()
     {
-        _SmallBasicProgram.initialise();
-        Set("barriermovetimer", 0);
-        Set("playerx", Get("barrierx") + 10);
-        Set("playery", Get("barriery") + 10);
+        StandInTheRedZone();
         for (var frame = 0; frame < 99; frame++)
         {
             _SmallBasicProgram.barrier();
@@ -203,10 +200,7 @@ public class GameTests : IDisposable
     [Fact]
     public void LeavingTheRedZoneStartsItsCountAgain()
     {
-        _SmallBasicProgram.initialise();
-        Set("barriermovetimer", 0);
-        Set("playerx", Get("barrierx") + 10);
-        Set("playery", Get("barriery") + 10);
+        StandInTheRedZone();
         for (var frame = 0; frame < 150; frame++)
         {
             Set("playerx", Get("barrierx") + (frame == 60 ? -10 : 10));
@@ -312,6 +306,15 @@ public class GameTests : IDisposable
         Set("warningtimer", count - 1);
         _SmallBasicProgram.timers();
         _SmallBasicProgram.goldbox();
+    }
+
+    /// <summary>Starts a round with the player's centre 10 px inside the red zone's corner.</summary>
+    private static void StandInTheRedZone()
+    {
+        _SmallBasicProgram.initialise();
+        Set("barriermovetimer", 0);
+        Set("playerx", Get("barrierx") + 10);
+        Set("playery", Get("barriery") + 10);
     }
 
     private static FieldInfo Field(string name) => typeof(_SmallBasicProgram).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
