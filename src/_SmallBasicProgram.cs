@@ -70,7 +70,7 @@ internal sealed class _SmallBasicProgram
         {
             // The death screen puts lives back to 3, so this loop runs once per death and then
             // falls through to the menu check.
-            while (Primitive.ConvertToBoolean(lives == 0))
+            while (Primitive.ConvertToBoolean(lives <= 0))
             {
                 deathscreen();
             }
@@ -632,7 +632,7 @@ internal sealed class _SmallBasicProgram
         playery = playery + dify / 5;
         // The stretched shape is shown when the cursor is more than 80 pixels ahead along either
         // axis.
-        if (Primitive.ConvertToBoolean(Primitive.op_Or(difx > 80, dify > 80)))
+        if (Primitive.ConvertToBoolean(Primitive.op_Or(Math.Abs(difx) > 80, Math.Abs(dify) > 80)))
         {
             Shapes.HideShape(player);
             Shapes.ShowShape(playerstretch);
@@ -669,7 +669,7 @@ internal sealed class _SmallBasicProgram
             Shapes.SetOpacity(warning, 90);
             // An overlap test between the player's rectangle and the box. Any overlap counts as
             // being inside, and missing it costs one life.
-            if (Primitive.ConvertToBoolean(Primitive.op_And(Primitive.op_And(Primitive.op_And(playerx < warningx + currentsize, playerx + playerwidth > warningx), playery < warningy + currentsize), playery + playerheight > warningy)))
+            if (Primitive.ConvertToBoolean(Primitive.op_And(Primitive.op_And(Primitive.op_And(playerx - playerwidth / 2 < warningx + currentsize, playerx + playerwidth / 2 > warningx), playery - playerheight / 2 < warningy + currentsize), playery + playerheight / 2 > warningy)))
             {
                 Sound.Stop(Program.Directory + "\\sounds\\ding.mp3");
                 Sound.Play(Program.Directory + "\\sounds\\ding.mp3");
@@ -689,11 +689,13 @@ internal sealed class _SmallBasicProgram
             Shapes.Remove(warning);
         }
 
-        // A box whose corner has ended up outside the shrunken window is dropped, and its cycle
-        // restarts from 0.
+        // A box whose corner has ended up outside the shrunken window is dropped and its corner
+        // cleared, so that its cycle restarts from 0.
         if (Primitive.ConvertToBoolean(Primitive.op_Or(warningx > scrwidth, warningy > scrheight)))
         {
             warningtimer = 0;
+            warningx = 0;
+            warningy = 0;
             Shapes.Remove(warning);
         }
     }

@@ -167,6 +167,16 @@ public class GameTests : IDisposable
         Assert.Contains(Sound("ding.mp3"), output.ToString());
         GoldBoxAt(150);
         Assert.Equal("0", Get("warningtimer").ToString());
+        // The window has shrunk past the corner of the last box.
+        Set("scrwidth", 500);
+        Set("warningx", 550);
+        for (var frame = 0; frame < 31; frame++)
+        {
+            _SmallBasicProgram.timers();
+            _SmallBasicProgram.goldbox();
+        }
+
+        Assert.Equal("30", Get("warningtimer").ToString());
     }
 
     [Fact]
