@@ -10,7 +10,7 @@ internal sealed class _SmallBasicProgram
     private static Primitive shrinkspeedh;
     private static Primitive windowname;
     private static Primitive mousex;
-    private static Primitive a;
+    private static Primitive framedelay;
     private static Primitive gamespeedtimer;
     private static Primitive warningtimer;
     private static Primitive currentsize;
@@ -128,7 +128,7 @@ internal sealed class _SmallBasicProgram
         windowname = Primitive.SetArrayValue("Close Encounters", windowname, 9);
         GraphicsWindow.Title = "Margin Madness: " + Primitive.GetArrayValue(windowname, Math.GetRandomNumber(9));
         GraphicsWindow.KeyDown += keydown;
-        a = 19;
+        framedelay = 19;
         gamespeedtimer = 0;
     }
 
@@ -483,22 +483,22 @@ internal sealed class _SmallBasicProgram
     }
 
     /// <summary>
-    /// Waits about a ms per frame. a drops by 0.01 every 3 frames, from 19 down to a floor near
-    /// 0.5, so the game slowly speeds up. Going from 19 to 0.5 takes about 1850 steps, or roughly
-    /// 5550 frames.
+    /// Waits about framedelay ms per frame. framedelay drops by 0.01 every 3 frames, from 19 down to
+    /// a floor near 0.5, so the game slowly speeds up. Going from 19 to 0.5 takes about 1850 steps,
+    /// or roughly 5550 frames.
     /// </summary>
     internal static void gamespeed()
     {
-        if (Primitive.ConvertToBoolean(Primitive.op_And(gamespeedtimer >= 3, a > 0.5)))
+        if (Primitive.ConvertToBoolean(Primitive.op_And(gamespeedtimer >= 3, framedelay > 0.5)))
         {
-            a = a - 0.01;
+            framedelay = framedelay - 0.01;
             gamespeedtimer = 0;
         }
 
         start = Clock.ElapsedMilliseconds;
         // start is read just before this, so the elapsed time is close to 0 and the delay is about
-        // a.
-        delay = a - (Clock.ElapsedMilliseconds - start);
+        // framedelay.
+        delay = framedelay - (Clock.ElapsedMilliseconds - start);
         if (Primitive.ConvertToBoolean(delay > 0))
         {
             Program.Delay(delay);
@@ -551,8 +551,8 @@ internal sealed class _SmallBasicProgram
     }
 
     /// <summary>
-    /// All game timing is counted in frames, not in milliseconds. Once a falls to 0.51 or below,
-    /// the gold box cycle counts twice as fast.
+    /// All game timing is counted in frames, not in milliseconds. Once framedelay falls to 0.51 or
+    /// below, the gold box cycle counts twice as fast.
     /// </summary>
     internal static void timers()
     {
@@ -560,7 +560,7 @@ internal sealed class _SmallBasicProgram
         resizetimer = resizetimer + 1;
         bulletdamagetimer = bulletdamagetimer + 1;
         gamespeedtimer = gamespeedtimer + 1;
-        if (Primitive.ConvertToBoolean(a > 0.51))
+        if (Primitive.ConvertToBoolean(framedelay > 0.51))
         {
             warningtimer = warningtimer + 1;
         }

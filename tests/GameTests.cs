@@ -271,7 +271,7 @@ public class GameTests : IDisposable
         var clock = Stopwatch.StartNew();
         _SmallBasicProgram.gamespeed();
         Assert.InRange(clock.ElapsedMilliseconds, 15, 200);
-        Assert.Equal("18.99", Get("a").ToString());
+        Assert.Equal("18.99", Get("framedelay").ToString());
     }
 
     [Fact]
