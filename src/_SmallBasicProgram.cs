@@ -18,7 +18,7 @@ internal sealed class _SmallBasicProgram
     private static Primitive barrierdamagetimer;
     private static Primitive barrierx;
     private static Primitive barriery;
-    private static Primitive b;
+    private static Primitive barrierobj;
     private static Primitive stretchplayer;
     private static Primitive playerheight;
     private static Primitive playerwidth;
@@ -149,8 +149,8 @@ internal sealed class _SmallBasicProgram
         GraphicsWindow.PenWidth = 2;
         GraphicsWindow.PenColor = "Crimson";
         GraphicsWindow.BrushColor = "#8c0d26";
-        b = Shapes.AddRectangle(500, 500);
-        Shapes.Move(b, barrierx, barriery);
+        barrierobj = Shapes.AddRectangle(500, 500);
+        Shapes.Move(barrierobj, barrierx, barriery);
     }
 
     /// <summary>
@@ -709,12 +709,12 @@ internal sealed class _SmallBasicProgram
         if (Primitive.ConvertToBoolean(Primitive.op_And(Primitive.op_And(Primitive.op_And(playerx < barrierx + 500, playerx > barrierx), playery < barriery + 500), playery > barriery)))
         {
             barrieropacity = barrieropacity + 0.5;
-            Shapes.SetOpacity(b, barrieropacity);
+            Shapes.SetOpacity(barrierobj, barrieropacity);
         }
         else
         {
             barrieropacity = 50;
-            Shapes.SetOpacity(b, barrieropacity);
+            Shapes.SetOpacity(barrierobj, barrieropacity);
         }
 
         // The exact equality works because the steps of 0.5 from 50 land on 100 exactly.
@@ -725,7 +725,7 @@ internal sealed class _SmallBasicProgram
             Sound.Stop(Primitive.GetArrayValue(hitsound, randomhit));
             Sound.Play(Primitive.GetArrayValue(hitsound, randomhit));
             barrieropacity = 50;
-            Shapes.SetOpacity(b, barrieropacity);
+            Shapes.SetOpacity(barrierobj, barrieropacity);
         }
 
         // The zone jumps to a new random spot every 200 frames, or as soon as its corner lies
@@ -734,7 +734,7 @@ internal sealed class _SmallBasicProgram
         {
             barrierx = Math.GetRandomNumber(scrwidth);
             barriery = Math.GetRandomNumber(scrheight);
-            Shapes.Move(b, barrierx, barriery);
+            Shapes.Move(barrierobj, barrierx, barriery);
             barriermovetimer = 0;
         }
     }
